@@ -185,12 +185,12 @@ namespace PersonalChestHeeler.Pieces
         private static RequirementConfig[] ParseRequirements(string prefabName, string recipe)
         {
             var requirements = new List<RequirementConfig>();
-            foreach (string entry in recipe.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string entry in recipe.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
             {
                 string[] parts = entry.Split(':');
                 if (parts.Length != 2 || !int.TryParse(parts[1].Trim(), out int amount) || amount < 1)
                 {
-                    Plugin.Log.LogWarning($"[ChestPieceManager] Skipping malformed recipe entry '{entry.Trim()}' for '{prefabName}'.");
+                    Plugin.Log.LogWarning($"[ChestPieceManager] Skipping malformed recipe entry '{entry}' for '{prefabName}'.");
                     continue;
                 }
 

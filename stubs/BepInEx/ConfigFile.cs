@@ -149,10 +149,6 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
 
-        public bool SaveOnConfigSet { get; set; } = true;
-
-        public ConfigEntryBase this[string section, string key] => _entries.First(e => e.Definition == new ConfigDefinition(section, key));
-
         /// <summary>Takes the value already in the file, clamped to the range, or else the default.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription? configDescription = null)
         {
@@ -166,10 +162,7 @@ namespace BepInEx.Configuration
                     entry.SetSerializedValue(text);
                 }
             }
-            if (SaveOnConfigSet)
-            {
-                Save();
-            }
+            Save();
             return entry;
         }
 
@@ -238,7 +231,7 @@ namespace BepInEx.Configuration
 
         internal void OnSettingChanged()
         {
-            if (SaveOnConfigSet && !_reloading)
+            if (!_reloading)
             {
                 Save();
             }

@@ -46,8 +46,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         internal static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
             lock (s_loaded)

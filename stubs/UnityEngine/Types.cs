@@ -22,8 +22,6 @@ namespace UnityEngine
         public static Color black => new Color(0f, 0f, 0f);
 
         public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
-
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Vector3
@@ -40,8 +38,6 @@ namespace UnityEngine
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
 
         public static Vector3 one => new Vector3(1f, 1f, 1f);
-
-        public override string ToString() => $"({x:F3}, {y:F3}, {z:F3})";
     }
 
     public struct Quaternion
