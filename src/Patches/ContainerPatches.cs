@@ -23,6 +23,12 @@ namespace PersonalChestHeeler.Patches
             return component.GetComponent<ChestGlowController>();
         }
 
+        private static bool IsOwner(Container chest, Player? player)
+        {
+            Piece? piece = chest.GetComponent<Piece>();
+            return player && piece && piece!.GetCreator() == player!.GetPlayerID();
+        }
+
         [HarmonyPostfix]
         [HarmonyPatch(typeof(Piece), nameof(Piece.SetCreator))]
         private static void RecordCreatorName(Piece __instance)
@@ -44,8 +50,7 @@ namespace PersonalChestHeeler.Patches
                 return true;
             }
 
-            Piece? piece = __instance.GetComponent<Piece>();
-            bool isOwner = character is Player player && piece && piece!.GetCreator() == player.GetPlayerID();
+            bool isOwner = IsOwner(__instance, character as Player);
             // AdminBypassesLock is synced, so the server's value decides.
             bool adminPasses = ModConfig.AdminBypassesLock.Value && ZNet.instance && ZNet.instance.LocalPlayerIsAdminOrHost();
             if (isOwner || adminPasses)
@@ -68,8 +73,7 @@ namespace PersonalChestHeeler.Patches
             }
 
             string ownerName = __instance.GetComponent<ZNetView>()?.GetZDO()?.GetString(CreatorNameKey) ?? string.Empty;
-            Piece? piece = __instance.GetComponent<Piece>();
-            bool isOwner = Player.m_localPlayer && piece && piece!.GetCreator() == Player.m_localPlayer!.GetPlayerID();
+            bool isOwner = IsOwner(__instance, Player.m_localPlayer);
             __result += "\n" + ModLocalization.Localize(ModLocalization.TokenPromptChestOwnerStatus, ownerName)
                 + "\n" + ModLocalization.Localize(isOwner ? ModLocalization.TokenPromptChestOwnedStatus : ModLocalization.TokenPromptChestLockedStatus);
         }
