@@ -109,11 +109,11 @@ namespace PersonalChestHeeler.Configuration
             // The identifier has to match on server and client for values to sync.
             // MinimumRequiredVersion equals CurrentVersion, so raising one without the other
             // changes which peers are accepted.
-            ConfigSync = new ConfigSync("brimetix.PersonalChestHeeler")
+            ConfigSync = new ConfigSync(Plugin.ModGUID)
             {
-                DisplayName = "PersonalChestHeeler",
-                CurrentVersion = "1.2.1",
-                MinimumRequiredVersion = "1.2.1",
+                DisplayName = Plugin.ModName,
+                CurrentVersion = Plugin.ModVersion,
+                MinimumRequiredVersion = Plugin.ModVersion,
                 ModRequired = true
             };
 
@@ -132,13 +132,13 @@ namespace PersonalChestHeeler.Configuration
             // machine.
             EnableChestGlow = BindClient(config, "1 - General", "EnableChestGlow", true,
                 "Enables subtle emissive material glow and lock point-light indicator on personal chests.", 80);
-            ConfigSync.AddConfigEntry(EnableChestGlow!, false); // Client visual - allow individual adjustment
+            ConfigSync.AddConfigEntry(EnableChestGlow, false); // Client visual - allow individual adjustment
             // AcceptableValueRange clamps out-of-range values, so a file holding 5.0 loads as 3.0
             // and -1 loads as 0.
             ChestGlowIntensity = BindClient(config, "1 - General", "ChestGlowIntensity", 1.0f,
                 "Intensity multiplier for personal chest emissive glow and lock point lights (0.0 - 3.0).", 70,
                 new AcceptableValueRange<float>(0f, 3f));
-            ConfigSync.AddConfigEntry(ChestGlowIntensity!, false); // Client visual - allow individual adjustment
+            ConfigSync.AddConfigEntry(ChestGlowIntensity, false); // Client visual - allow individual adjustment
             EnableDebugLogs = BindClient(config, "1 - General", "EnableDebugLogs", false,
                 "Enables verbose diagnostic logging in the BepInEx console.", 60);
 
