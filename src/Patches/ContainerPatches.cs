@@ -26,7 +26,7 @@ namespace PersonalChestHeeler.Patches
         private static bool IsOwner(Container chest, Player? player)
         {
             Piece? piece = chest.GetComponent<Piece>();
-            return player && piece && piece!.GetCreator() == player!.GetPlayerID();
+            return player && piece && piece.GetCreator() == player.GetPlayerID();
         }
 
         [HarmonyPostfix]
@@ -36,7 +36,7 @@ namespace PersonalChestHeeler.Patches
             // The name is kept even with EnableMod off, so switching it on later still shows it.
             if (IsPersonalChest(__instance) && Player.m_localPlayer)
             {
-                __instance.GetComponent<ZNetView>()?.GetZDO()?.Set(CreatorNameKey, Player.m_localPlayer!.GetPlayerName());
+                __instance.GetComponent<ZNetView>()?.GetZDO()?.Set(CreatorNameKey, Player.m_localPlayer.GetPlayerName());
             }
         }
 

@@ -124,11 +124,11 @@ namespace PersonalChestHeeler.Pieces
 
             // Headless servers never initialize the audio manager, so these are the donor's or
             // native effects there.
-            prefab!.GetComponent<Piece>()!.m_placeEffect = ChestAudioEffectManager.GetPlaceEffects(tier.PrefabName);
-            WearNTear wearNTear = prefab.GetComponent<WearNTear>()!;
+            prefab.GetComponent<Piece>().m_placeEffect = ChestAudioEffectManager.GetPlaceEffects(tier.PrefabName);
+            WearNTear wearNTear = prefab.GetComponent<WearNTear>();
             wearNTear.m_hitEffect = ChestAudioEffectManager.GetHitEffects(tier.PrefabName);
             wearNTear.m_destroyedEffect = ChestAudioEffectManager.GetDestroyEffects(tier.PrefabName);
-            Container container = prefab.GetComponent<Container>()!;
+            Container container = prefab.GetComponent<Container>();
             container.m_name = tier.NameToken;
             container.m_openEffects = ChestAudioEffectManager.GetOpenEffects(tier.PrefabName);
             container.m_closeEffects = ChestAudioEffectManager.GetCloseEffects(tier.PrefabName);
@@ -166,10 +166,10 @@ namespace PersonalChestHeeler.Pieces
                 return;
             }
 
-            Container container = tier.Prefab!.GetComponent<Container>()!;
+            Container container = tier.Prefab.GetComponent<Container>();
             container.m_width = tier.Width.Value;
             container.m_height = tier.Height.Value;
-            tier.Prefab.GetComponent<WearNTear>()!.m_health = tier.Health.Value;
+            tier.Prefab.GetComponent<WearNTear>().m_health = tier.Health.Value;
 
             tier.PieceConfig.Enabled = tier.Enabled.Value;
             tier.PieceConfig.Category = ModConfig.PieceCategory.Value;
